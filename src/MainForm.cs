@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace Stalkers_mod_glue {
+	public partial class MainForm : Form {
+		// Пути в реестре к игре
+		const string REGISTRY_GAME_DATA = @"SOFTWARE\GSC Game World\STALKER-SHOC"; // для SHOC
+		/// <summary>
+		/// Registry fallback tried when the first key is missing.
+		/// </summary>
+		const string REGISTRY_GAME_PATH = @"SOFTWARE\GSC_Game_World\STALKER_Oblivion_Lost_Alpha";
+		// Исполняемый файл
+		const string GAME_PROCCESSE_NAME = "XR_3DA.exe";
+
+		static Settings settings;
+		
+		public MainForm() {
+			InitializeComponent();
+		}
+
+		void MainFormShown(object sender, EventArgs e) {
+			settings = Settings.Load();
+
+			stalker_path.Text = settings.path;
+			script_path.Text = settings.script;
+			backup.Checked = settings.backup;
+		}
+
+		void Button1Click(object sender, EventArgs e) {
+			if (settings.path == null) {
+				FindGame();
+			}
+			folderBrowserDialog.SelectedPath = settings.path;
+			if (folderBrowserDialog.ShowDialog() == DialogResult.OK) {
+				settings.path = stalker_path.Text = folderBrowserDialog.SelectedPath;
+			}
+			settings.Save();
+		}
+
+		void Button2Click(object sender, EventArgs e) {
+			string initialDir;
+			if (settings.script != null) {
+				initialDir = Path.GetDirectoryName(settings.script);
+			} else if (settings.path != null) {
+				initialDir = settings.path;
+			} else {
+				initialDir = null;
+			}
+			// initialDir is already a folder when taken from settings.path, so this opens its
+			// parent folder.
+			openFileDialog.InitialDirectory = Path.GetDirectoryName(initialDir);
+			openFileDialog.FileName = Path.GetFileName(initialDir);
+			if (openFileDialog.ShowDialog() == DialogResult.OK) {
+				settings.script = script_path.Text = openFileDialog.FileName;
+			}
+			settings.Save();
+		}
+
+		void Button11Click(object sender, EventArgs e) {
+			if (settings.path == null) {
+				FindGame();
+			}
+			if (!Directory.Exists(settings.path)) {
+				PrintError("Папка игры недоступна.");
+				return;
+			}
+			if (stalker_path.Text[stalker_path.Text.Length - 1] != Path.PathSeparator) {
+				stalker_path.Text += Path.DirectorySeparatorChar;
+			}
+			string stalker_proccess = stalker_path.Text + GAME_PROCCESSE_NAME;
+			if (!File.Exists(stalker_proccess)) {
+				PrintError("Файл запуска не обнаружен.");
+				return;
+			}
+			System.Diagnostics.Process.Start(stalker_proccess);
+		}
+
+		void Button12Click(object sender, EventArgs e) {
+			if (settings.script == null) {
+				PrintError("Сценарий недоступен.");
+				return;
+			}
+			if (settings.path == null) {
+				FindGame();
+			}
+			Join.open(settings.path, settings.script, settings.backup);
+		}
+		
+		void StalkerPathChanged(object sender, EventArgs e) {
+			settings.path = stalker_path.Text;
+		}
+		
+		void ScriptPathChanged(object sender, EventArgs e) {
+			settings.script = script_path.Text;
+		}
+
+		void BackupChanged(object sender, EventArgs e) {
+			settings.backup = backup.Checked;
+		}
+
+		static void FindGame() {
+			RegistryKey gameRegKey = Registry.LocalMachine.OpenSubKey(REGISTRY_GAME_DATA); // для SHOC
+			if (gameRegKey == null) {
+				gameRegKey = Registry.LocalMachine.OpenSubKey(REGISTRY_GAME_PATH); // для 1.4
+			}
+			if (gameRegKey != null) {
+				object gameFolder = gameRegKey.GetValue("InstallPath");
+				// Only the first character of an array value is kept.
+				if (gameFolder.GetType().IsArray) {
+					settings.path = ((char[])gameFolder)[0].ToString();
+				} else {
+					settings.path = gameFolder.ToString();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Keeps the message for ten timer ticks instead of one.
+		/// </summary>
+		public static void Debug(string text) {
+			settings.debug = text;
+			settings.debug_sec = 10;
+		}
+
+		public static void Print(string text) {
+			settings.debug = text;
+			settings.debug_sec = 1;
+		}
+
+		public static void PrintLn(string text) {
+			settings.debug = text + "<br>";
+			settings.debug_sec = 1;
+		}
+
+		public static void PrintError(string text) {
+			settings.debug = "<font color=red>" + text + "<br>";
+			settings.debug_sec = 1;
+		}
+
+		/// <summary>
+		/// The message is cleared only once its tick count has reached zero.
+		/// </summary>
+		void Timer_DebugTick(object sender, EventArgs e) {
+			if (settings.debug_sec > 0) {
+				settings.debug_sec -= 1;
+				return;
+			}
+			settings.debug = null;
+		}
+	}
+}
