@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 
@@ -31,9 +32,7 @@ namespace Stalkers_mod_glue {
 				MainForm.PrintError("Сценарий недоступен.");
 				return;
 			}
-			// Path.PathSeparator is the list separator, not a directory separator, so this check
-			// nearly always appends one.
-			if (pt[pt.Length - 1] != Path.PathSeparator) {
+			if (pt[pt.Length - 1] != Path.DirectorySeparatorChar) {
 				pt += Path.DirectorySeparatorChar;
 			}
 			stalker_gamedata = pt + DIR_GAME_DATA + Path.DirectorySeparatorChar;
@@ -134,15 +133,11 @@ namespace Stalkers_mod_glue {
 				if (_backup) {
 					CopyInBackup(stalkerfile, cur_path);
 				}
-				// Only the scripts default is checked here, even for ".ltx" files.
-				if (smg.Default.scripts == FileState.replace) {
-					MainForm.PrintLn("Копирование: " + cur_path);
-					File.Copy(addonfile, stalkerfile, true);
-					return;
-				}
-				if (smg.Default.scripts == FileState.join) {
+				// ".script" files follow the scripts default, ".ltx" files the configs default; other
+				// files are copied over.
+				{
 					string ext = Path.GetExtension(addonfile);
-					if (ext == ".script") {
+					if (ext == ".script" && smg.Default.scripts == FileState.join) {
 						MainForm.PrintLn("Совмещение скриптов: " + cur_path);
 						
 						// Parses the add-on file and the game file separately and writes the merge
@@ -151,12 +146,12 @@ namespace Stalkers_mod_glue {
 						joined_script.Save(stalkerfile);
 						return;
 					}
-					if (ext == ".ltx") {
+					if (ext == ".ltx" && smg.Default.configs == FileState.join) {
 						MainForm.PrintLn("Совмещение конфигов: " + cur_path);
 						
-						Ltx newLtx = Ltx.Parse(addonfile);
-						Ltx stalkerLtx = Ltx.Parse(stalkerfile);
-						Ltx joinedLtx = Ltx.Join(newLtx, stalkerLtx);
+						List<LtxBlock> newLtx = Ltx.Parse(addonfile);
+						List<LtxBlock> stalkerLtx = Ltx.Parse(stalkerfile);
+						List<LtxBlock> joinedLtx = Ltx.Join(stalkerLtx, newLtx);
 						Ltx.Save(stalkerfile, joinedLtx);
 						return;
 					}

@@ -123,7 +123,7 @@ namespace Stalkers_mod_glue
 
         private static List<LtxBlock> RetryDelete(List<LtxBlock> blocks)
         {
-            for (int i = 0; i < blocks.Count - 1; i++)
+            for (int i = 0; i < blocks.Count; i++)
             {
                 for (int j = i + 1; j < blocks.Count; j++)
                 {
@@ -188,6 +188,8 @@ namespace Stalkers_mod_glue
         public static List<LtxBlock> Join(List<LtxBlock> s, List<LtxBlock> m)
         {
             var a = new List<LtxBlock>(s);
+            // How many blocks of m stand in a ahead of s[i].
+            int spliced = 0;
             for (int i = 0; i < s.Count; i++)
             {
                 for (int j = 0; j < m.Count; j++)
@@ -204,19 +206,19 @@ namespace Stalkers_mod_glue
                             if (j > 0)
                             {
                                 for (int c = j - 1; c >= 0; c--)
-                                    a.Insert(j + 1, m[c]);
+                                    a.Insert(i + spliced, m[c]);
+                                spliced += j;
                                 m.RemoveRange(0, j);
                             }
 
-                            // a[i + j] holds s[i] only while a has not grown ahead of i; both
-                            // lists lose their consumed entries, so m ends up holding only blocks
+                            // m loses its consumed entries, so it ends up holding only blocks
                             // absent from s.
-                            a[i + j] = s[i] + m[0];
+                            a[i + spliced] = s[i] + m[0];
                             m.RemoveAt(0);
                         }
                         else
                         {
-                            a[i] = s[i] + m[j];
+                            a[i + spliced] = s[i] + m[j];
                             m.RemoveAt(j);
                         }
                         break;

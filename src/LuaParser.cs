@@ -53,10 +53,10 @@ namespace Stalkers_mod_glue {
 			lua = new Lua();
 			scaner = new StreamScaner(path, READ_SEPARATORS);
 			scaner.Scan(grammar);
-			// Picks up trailing top-level code after the last function or class; assumes Main
-			// holds at least one block by now.
-			LuaBlock lb = lua.Main[lua.Main.Count - 1];
-			if (lb.index + lb.length < _stackIndex) {
+			// Picks up trailing top-level code after the last function or class; a script with
+			// neither is one top-level block.
+			LuaBlock lb = lua.Main.Count > 0 ? lua.Main[lua.Main.Count - 1] : new LuaBlock();
+			if (lua.Main.Count == 0 || lb.index + lb.length < _stackIndex) {
 				lb = new LuaBlock();
 				lb.index = _stackIndex;
 				// Covers every token from the end of the last recorded block to the end of the

@@ -23,8 +23,10 @@ namespace Stalkers_mod_glue {
 		void MainFormShown(object sender, EventArgs e) {
 			settings = Settings.Load();
 
-			stalker_path.Text = settings.path;
-			script_path.Text = settings.script;
+			// Mono raises TextChanged for a null text, which would turn a setting not yet made into
+			// an empty one.
+			stalker_path.Text = settings.path ?? "";
+			script_path.Text = settings.script ?? "";
 			backup.Checked = settings.backup;
 		}
 
@@ -40,18 +42,17 @@ namespace Stalkers_mod_glue {
 		}
 
 		void Button2Click(object sender, EventArgs e) {
-			string initialDir;
+			string initialFile;
 			if (settings.script != null) {
-				initialDir = Path.GetDirectoryName(settings.script);
+				initialFile = settings.script;
 			} else if (settings.path != null) {
-				initialDir = settings.path;
+				// The closing separator makes the game folder the dialog's folder, with no file name.
+				initialFile = settings.path + Path.DirectorySeparatorChar;
 			} else {
-				initialDir = null;
+				initialFile = null;
 			}
-			// initialDir is already a folder when taken from settings.path, so this opens its
-			// parent folder.
-			openFileDialog.InitialDirectory = Path.GetDirectoryName(initialDir);
-			openFileDialog.FileName = Path.GetFileName(initialDir);
+			openFileDialog.InitialDirectory = Path.GetDirectoryName(initialFile);
+			openFileDialog.FileName = Path.GetFileName(initialFile);
 			if (openFileDialog.ShowDialog() == DialogResult.OK) {
 				settings.script = script_path.Text = openFileDialog.FileName;
 			}
@@ -66,7 +67,7 @@ namespace Stalkers_mod_glue {
 				PrintError("Папка игры недоступна.");
 				return;
 			}
-			if (stalker_path.Text[stalker_path.Text.Length - 1] != Path.PathSeparator) {
+			if (stalker_path.Text[stalker_path.Text.Length - 1] != Path.DirectorySeparatorChar) {
 				stalker_path.Text += Path.DirectorySeparatorChar;
 			}
 			string stalker_proccess = stalker_path.Text + GAME_PROCCESSE_NAME;
@@ -107,9 +108,9 @@ namespace Stalkers_mod_glue {
 			}
 			if (gameRegKey != null) {
 				object gameFolder = gameRegKey.GetValue("InstallPath");
-				// Only the first character of an array value is kept.
+				// A multi-string value holds the folder in its first string.
 				if (gameFolder.GetType().IsArray) {
-					settings.path = ((char[])gameFolder)[0].ToString();
+					settings.path = ((string[])gameFolder)[0];
 				} else {
 					settings.path = gameFolder.ToString();
 				}
@@ -120,29 +121,31 @@ namespace Stalkers_mod_glue {
 		/// Keeps the message for ten timer ticks instead of one.
 		/// </summary>
 		public static void Debug(string text) {
-			settings.debug = text;
+			settings.debug += text;
 			settings.debug_sec = 10;
 		}
 
 		public static void Print(string text) {
-			settings.debug = text;
+			settings.debug += text;
 			settings.debug_sec = 1;
 		}
 
 		public static void PrintLn(string text) {
-			settings.debug = text + "<br>";
+			settings.debug += text + "<br>";
 			settings.debug_sec = 1;
 		}
 
 		public static void PrintError(string text) {
-			settings.debug = "<font color=red>" + text + "<br>";
+			settings.debug += "<font color=red>" + text + "<br>";
 			settings.debug_sec = 1;
 		}
 
 		/// <summary>
-		/// The message is cleared only once its tick count has reached zero.
+		/// The messages are shown on every tick; they are cleared only once their tick count has
+		/// reached zero.
 		/// </summary>
 		void Timer_DebugTick(object sender, EventArgs e) {
+			messages.Text = settings.debug;
 			if (settings.debug_sec > 0) {
 				settings.debug_sec -= 1;
 				return;

@@ -12,7 +12,7 @@ namespace Stalkers_mod_glue
         public Dictionary<string, SmgLuaScript> LuaScripts = new Dictionary<string, SmgLuaScript>();
 
         /// <summary>
-        /// A script with no stored entry, or one whose Default is unknown, gets the global
+        /// A script with no stored entry, or one whose Default is none, gets the global
         /// script_functions default.
         /// </summary>
         public SmgLuaScript GetLuaScript(string name)
@@ -21,7 +21,7 @@ namespace Stalkers_mod_glue
             if (LuaScripts.ContainsKey(name))
             {
                 script = LuaScripts[name];
-                if (script.Default == ScriptFunctionState.unknown)
+                if (script.Default == ScriptFunctionState.none)
                     script.Default = Default.script_functions;
             }
             else
@@ -45,7 +45,7 @@ namespace Stalkers_mod_glue
     {
         public List<SmgScriptFunction> Main = new List<SmgScriptFunction>();
         public ScriptFunctionState Default;
-        public Dictionary<string, List<SmgScriptFunction>> Functions;
+        public Dictionary<string, List<SmgScriptFunction>> Functions = new Dictionary<string, List<SmgScriptFunction>>();
     }
 
     class SmgScriptFunction

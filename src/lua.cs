@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -30,9 +31,10 @@ namespace Stalkers_mod_glue
         #endregion
 
         /// <summary>
-        /// Merges the functions that appear in both src and dst into dst, following the smg rules.
-        /// Matched entries are removed from smg.Functions and src.Functions, so all three inputs
-        /// are changed. result shares dst's File list.
+        /// Merges src into dst, following the smg rules: functions and class methods that both
+        /// have are glued by their rules or the script's default, main rules act on dst's top-level
+        /// code, and the functions, methods and classes that only src has are added after what dst
+        /// has. Matched entries are removed from src.Functions. result shares dst's File list.
         /// </summary>
         public static Lua Join(SmgLuaScript smg, Lua src, Lua dst)
         {
@@ -40,61 +42,145 @@ namespace Stalkers_mod_glue
             
             result.File = dst.File;
 
+            // Each part that both have: its dst block, its src block, and its rules, or null where
+            // the script's default applies.
+            var parts = new List<Tuple<LuaBlock, LuaBlock, List<SmgScriptFunction>>>();
+            var added = new List<string>();
+
             foreach (KeyValuePair<string, LuaBlock> oblock in dst.Functions)
             {
                 if (src.Functions.ContainsKey(oblock.Key))
                 {
-                    LuaBlock src_block = src.Functions[oblock.Key];
-                    LuaBlock dst_block = oblock.Value;
-                    if (smg.Functions.ContainsKey(oblock.Key))
-                    {
-                        List<SmgScriptFunction> sfuncs = smg.Functions[oblock.Key];
-                        foreach (SmgScriptFunction sfunc in sfuncs)
-                        {
-                            if (sfunc.line == null)
-                            {
-                                // A rule without a line argument applies to the whole function
-                                // block.
-                                dst.glue(sfunc.state, dst_block, src.File.GetRange(src_block.index, src_block.length));
-                            }
-                            else if (sfunc.body == null)
-                            {
-                                dst.glue(sfunc.state, sfunc.line, dst_block, src.File.GetRange(src_block.index, src_block.length));
-                            }
-                            else
-                            {
-                                dst.glue(sfunc.state, sfunc.line, dst_block, sfunc.body);
-                            }
-                        }
-                        smg.Functions.Remove(oblock.Key);
-                    }
-                    else
-                    {
-                        // Functions without their own rule use the script's default state.
-                        dst.glue(smg.Default, dst_block, src.File.GetRange(src_block.index, src_block.length));
-                    }
+                    List<SmgScriptFunction> sfuncs;
+                    smg.Functions.TryGetValue(oblock.Key, out sfuncs);
+                    parts.Add(Tuple.Create(oblock.Value, src.Functions[oblock.Key], sfuncs));
                     src.Functions.Remove(oblock.Key);
                 }
             }
 
             foreach (KeyValuePair<string, LuaBlock> oblock in src.Functions)
             {
-                dst.Functions.Add(oblock.Key, oblock.Value);
+                added.AddRange(src.whole(oblock.Value));
             }
+
+            // Methods are merged by name as functions without a rule are; a class that only src
+            // has comes with its class line.
+            foreach (KeyValuePair<string, Dictionary<string, LuaBlock>> oclass in src.Classes)
+            {
+                Dictionary<string, LuaBlock> methods;
+                if (!dst.Classes.TryGetValue(oclass.Key, out methods))
+                {
+                    methods = new Dictionary<string, LuaBlock>();
+                    added.AddRange(src.classLine(oclass.Key));
+                }
+                foreach (KeyValuePair<string, LuaBlock> oblock in oclass.Value)
+                {
+                    if (methods.ContainsKey(oblock.Key))
+                        parts.Add(Tuple.Create(methods[oblock.Key], oblock.Value, (List<SmgScriptFunction>)null));
+                    else
+                        added.AddRange(src.whole(oblock.Value));
+                }
+            }
+
+            // A main rule with a line acts on the first top-level block that holds the line, one
+            // without on the leading block; src's leading top-level code is what it brings.
+            var mains = new Dictionary<int, List<SmgScriptFunction>>();
+            foreach (SmgScriptFunction sfunc in smg.Main)
+            {
+                int m = sfunc.line == null ? 0 : dst.Main.FindIndex(b =>
+                    getMeaningData(dst.File.GetRange(b.index, b.length)).Contains(getMeaningData(sfunc.line)));
+                if (m == -1) continue;
+                if (!mains.ContainsKey(m)) mains.Add(m, new List<SmgScriptFunction>());
+                mains[m].Add(sfunc);
+            }
+            foreach (KeyValuePair<int, List<SmgScriptFunction>> omain in mains)
+            {
+                parts.Add(Tuple.Create(dst.Main[omain.Key], src.Main[0], omain.Value));
+            }
+
+            // Parts are glued from the end of the file up, so an edit never moves a part still to
+            // be glued.
+            parts.Sort((x, y) => y.Item1.index.CompareTo(x.Item1.index));
+            foreach (Tuple<LuaBlock, LuaBlock, List<SmgScriptFunction>> part in parts)
+            {
+                LuaBlock dst_block = part.Item1;
+                LuaBlock src_block = part.Item2;
+                if (part.Item3 != null)
+                {
+                    // Each rule sees the block as the rules before it left it.
+                    foreach (SmgScriptFunction sfunc in part.Item3)
+                    {
+                        if (sfunc.line == null)
+                        {
+                            // A rule without a line argument applies to the whole function
+                            // block.
+                            dst_block.length += dst.glue(sfunc.state, dst_block, src.File.GetRange(src_block.index, src_block.length));
+                        }
+                        else if (sfunc.body == null)
+                        {
+                            dst_block.length += dst.glue(sfunc.state, sfunc.line, dst_block, src.File.GetRange(src_block.index, src_block.length));
+                        }
+                        else
+                        {
+                            dst_block.length += dst.glue(sfunc.state, sfunc.line, dst_block, sfunc.body);
+                        }
+                    }
+                }
+                else
+                {
+                    // Functions without their own rule use the script's default state.
+                    dst.glue(smg.Default, dst_block, src.File.GetRange(src_block.index, src_block.length));
+                }
+            }
+
+            dst.File.AddRange(added);
 
             return result;
         }
 
         /// <summary>
+        /// A whole function of this script, from its "function" keyword to its "end", on a line of
+        /// its own.
+        /// </summary>
+        private List<string> whole(LuaBlock block)
+        {
+            int begin = File.LastIndexOf("function", block.index);
+            List<string> res = new List<string> { "\n" };
+            res.AddRange(File.GetRange(begin, block.index + block.length + 1 - begin));
+            return res;
+        }
+
+        /// <summary>
+        /// The line of this script that declares a class, on a line of its own. The name is the
+        /// token after the quote that follows "class".
+        /// </summary>
+        private List<string> classLine(string name)
+        {
+            int begin = 0;
+            for (; begin < File.Count; begin++)
+            {
+                if (File[begin] != "class") continue;
+                int q = begin + 1;
+                while (File[q].Trim().Length == 0) q++;
+                if (File[q + 1] == name) break;
+            }
+            int end = File.IndexOf("\n", begin);
+            if (end == -1) end = File.Count;
+            List<string> res = new List<string> { "\n" };
+            res.AddRange(File.GetRange(begin, end - begin));
+            return res;
+        }
+
+        /// <summary>
         /// Finds the tokens of line inside the destination block, ignoring whitespace and comments,
         /// and inserts or replaces relative to that spot. If the line is not found, nothing is
-        /// changed.
+        /// changed. Returns how many tokens the block grew by.
         /// </summary>
-        private void glue(
+        private int glue(
             ScriptFunctionState sfs,
             ICollection<string> line,
             LuaBlock dst_block, 
-            IEnumerable<string> src_list)
+            List<string> src_list)
         {
             LuaMeaningResult dst_block_list = getMeaningDataPositions(File.GetRange(dst_block.index, dst_block.length));
             LuaMeaningResult src_list_case = getMeaningDataPositions(src_list);
@@ -102,7 +188,7 @@ namespace Stalkers_mod_glue
 
             int f = dst_block_list.text.IndexOf(meaning_line);
 
-            if (f == -1) return;
+            if (f == -1) return 0;
 
             // Maps a character offset in the joined text back to a token index inside the block.
             int p = dst_block_list.positions[f];
@@ -114,18 +200,18 @@ namespace Stalkers_mod_glue
                         File.RemoveRange(dst_block.index + p, line.Count);
                         File.InsertRange(dst_block.index + p, src_list);
                     }
-                    break;
+                    return src_list.Count - line.Count;
                 case ScriptFunctionState.before:
                     {
                         // Skips the insert when the same code already sits right before the line,
                         // so running the merge twice does not duplicate it.
                         if(f >= src_list_case.text.Length) {
                             string prev = dst_block_list.text.Substring(f - src_list_case.text.Length, src_list_case.text.Length);
-                            if (prev == src_list_case.text) return;
+                            if (prev == src_list_case.text) return 0;
                         }
                         File.InsertRange(dst_block.index + p, src_list);
                     }
-                    break;
+                    return src_list.Count;
                 case ScriptFunctionState.after:
                     {
                         // The same check on the text after the line, with a bounds check so
@@ -133,20 +219,20 @@ namespace Stalkers_mod_glue
                         if (f + meaning_line.Length+src_list_case.text.Length <= dst_block_list.text.Length)
                         {
                             string nxt = dst_block_list.text.Substring(f + meaning_line.Length, src_list_case.text.Length);
-                            if (nxt == src_list_case.text) return;
+                            if (nxt == src_list_case.text) return 0;
                         }
                         File.InsertRange(dst_block.index + p + line.Count, src_list);
                     }
-                    break;
+                    return src_list.Count;
                 case ScriptFunctionState.none:
                     throw new System.Exception();
                 case ScriptFunctionState.keep:
-                    return;
+                    return 0;
             }
-
+            return 0;
         }
 
-        private void glue(ScriptFunctionState sfs, LuaBlock dst_block, IEnumerable<string> src_list)
+        private int glue(ScriptFunctionState sfs, LuaBlock dst_block, List<string> src_list)
         {
             string dst_block_list = getMeaningData(File.GetRange(dst_block.index, dst_block.length));
             string src_list_case = getMeaningData(src_list);
@@ -158,25 +244,33 @@ namespace Stalkers_mod_glue
                     {
                         File.RemoveRange(dst_block.index, dst_block.length);
                         File.InsertRange(dst_block.index, src_list);
+                        return src_list.Count - dst_block.length;
                     }
                     break;
                 case ScriptFunctionState.before:
                     {
                         if(!dst_block_list.StartsWith(src_list_case))
+                        {
                             File.InsertRange(dst_block.index, src_list);
+                            return src_list.Count;
+                        }
                     }
                     break;
                 case ScriptFunctionState.after:
                     {
                         if (!dst_block_list.EndsWith(src_list_case))
+                        {
                             File.InsertRange(dst_block.index + dst_block.length, src_list);
+                            return src_list.Count;
+                        }
                     }
                     break;
                 case ScriptFunctionState.none:
                     throw new System.Exception();
                 case ScriptFunctionState.keep:
-                    return;
+                    return 0;
             }
+            return 0;
         }
 
         /// <summary>
