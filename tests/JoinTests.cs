@@ -47,15 +47,15 @@ namespace Stalkers_mod_glue.Tests
         }
 
         [Theory]
-        [InlineData("script", "Сценарий недоступен.")]
+        [InlineData("nothing chosen", "Сценарий недоступен.")]
         [InlineData("missing script", "Сценарий недоступен.")]
         [InlineData("missing game", "Папка игры недоступна.")]
         [InlineData("bad script", "Ошибка синтаксиса")]
         public void Install_reports_what_it_cannot_use(string fault, string expected)
         {
             Window.Write(addon, "gamedata/new.txt", "new");
-            string script = fault == "script" ? null : fault == "missing script" ? addon + "/none.smg" : Smg("[\"a.txt\"]\n");
-            using (MainForm form = Window.Open(fault == "missing game" ? "/no/such/game" : game, script))
+            string script = fault == "nothing chosen" ? null : fault == "missing script" ? addon + "/none.smg" : Smg("[\"a.txt\"]\n");
+            using (MainForm form = Window.Open(fault == "nothing chosen" ? null : fault == "missing game" ? "/no/such/game" : game, script))
             {
                 form.Press("button12");
                 Assert.Contains(expected, form.Messages(expected));

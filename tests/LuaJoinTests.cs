@@ -28,10 +28,10 @@ namespace Stalkers_mod_glue.Tests
             const string addonScript =
                 "function foo()\n\tprint(\"foo mod\")\n\tprint(\"foo mod 2\")\nend\n\nfunction bar(a)\n\tprint(\"bar mod\")\nend\n\n" +
                 "function baz()\n\tprint(\"baz mod\")\nend\n\nfunction newfn()\n\treturn 1\nend\n";
-            const string rules = "[\"scripts/a.script\"]\nfunction bar = after, \"print(\\\"bar\\\")\", \"print(\\\"added\\\")\"\n";
+            const string rules = "[\"scripts/a.script\"]\nfunction bar = before, \"if a then\", \"local b = 1 \"\nfunction bar = after, \"print(\\\"bar\\\")\", \"print(\\\"added\\\")\"\n";
             const string expected =
                 "local x = 1\n\nfunction foo()\n\tprint(\"foo mod\")\n\tprint(\"foo mod 2\")\nend\n\n" +
-                "function bar(a)\n\tif a then\n\t\tprint(\"bar\")print(\"added\")\n\tend\nend\n\n" +
+                "function bar(a)\n\tlocal b = 1 if a then\n\t\tprint(\"bar\")print(\"added\")\n\tend\nend\n\n" +
                 "function baz()\n\tprint(\"baz mod\")\nend\n\nclass \"my_class\"\n\nfunction my_class:__init()\n\tself.v = 1\nend\n\nx = 2\n" +
                 "\nfunction newfn()\n\treturn 1\nend";
             Assert.Equal(expected, Merge(gameScript, addonScript, rules));

@@ -101,7 +101,8 @@ namespace Stalkers_mod_glue.Tests
                     if (ticks > 0) timer.Stop();
                     return;
                 }
-                if (++ticks == 1) act(dialogs[0]);
+                // Later, so that a message box that act opens does not hold up the ticks.
+                if (++ticks == 1) dialogs[0].BeginInvoke(act, dialogs[0]);
                 else if (ticks > 4)
                 {
                     timer.Stop();
