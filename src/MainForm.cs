@@ -67,6 +67,8 @@ namespace Stalkers_mod_glue {
 				PrintError("Папка игры недоступна.");
 				return;
 			}
+			// The folder may have come from the registry.
+			stalker_path.Text = settings.path;
 			if (stalker_path.Text[stalker_path.Text.Length - 1] != Path.DirectorySeparatorChar) {
 				stalker_path.Text += Path.DirectorySeparatorChar;
 			}
@@ -145,7 +147,8 @@ namespace Stalkers_mod_glue {
 		/// reached zero.
 		/// </summary>
 		void Timer_DebugTick(object sender, EventArgs e) {
-			messages.Text = settings.debug;
+			// The box shows plain text: a line to each <br>, with no tags.
+			messages.Text = settings.debug?.Replace("<font color=red>", "").Replace("<br>", Environment.NewLine);
 			if (settings.debug_sec > 0) {
 				settings.debug_sec -= 1;
 				return;

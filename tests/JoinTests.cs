@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -27,7 +28,10 @@ namespace Stalkers_mod_glue.Tests
             Window.Write(addon, "gamedata/textures/t.dds", "texture");
             string messages = Window.Install(game, Smg("[info]\nname = \"test\"\n[default]\nconfigs = join\n"));
             Assert.Equal("texture", Game("textures/t.dds"));
-            Assert.Contains("По умолчанию файлы конфигов соединяются.", messages);
+            // A line to each message, as the box shows it, with no markup.
+            Assert.Equal(new[] { "По умолчанию файлы конфигов соединяются.", "По умолчанию файлы скриптов соединяются.",
+                "По умолчанию функции в скриптах заменяются новыми.", "Копирование: textures/t.dds", "Готово.", "" },
+                messages.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
         }
 
         [Fact]
@@ -58,7 +62,7 @@ namespace Stalkers_mod_glue.Tests
             using (MainForm form = Window.Open(fault == "nothing chosen" ? null : fault == "missing game" ? "/no/such/game" : game, script))
             {
                 form.Press("button12");
-                Assert.Contains(expected, form.Messages(expected));
+                Assert.StartsWith(expected, form.Messages(expected));
             }
             Assert.False(File.Exists(Path.Combine(game, "gamedata/new.txt")));
         }

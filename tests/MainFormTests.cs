@@ -90,12 +90,14 @@ namespace Stalkers_mod_glue.Tests
             Assert.Equal(new_script, Settings.Load().script);
         }
 
-        [Fact]
-        public void Starting_the_game_runs_its_exe_and_keeps_one_separator_in_the_folder()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Starting_the_game_runs_its_exe_and_keeps_one_separator_in_the_folder(bool fromRegistry)
         {
-            string game = Window.Temp();
+            string game = fromRegistry ? Registered(false) : Window.Temp();
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "XR_3DA.exe"), Path.Combine(game, "XR_3DA.exe"));
-            using (MainForm form = Window.Open(game, null))
+            using (MainForm form = Window.Open(fromRegistry ? null : game, null))
             {
                 form.Press("button11");
                 form.Press("button11");
