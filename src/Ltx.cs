@@ -19,7 +19,9 @@ namespace Stalkers_mod_glue
             var sr = new StreamReader(path, Encoding.Default);
 
             var blocks = new List<LtxBlock>();
-            var sections = new List<LtxBlock>();
+            // Value lines before the first section header are skipped and reported, as after an
+            // include.
+            List<LtxBlock> sections = null;
 
             var upcomment = new StringBuilder();
             int numline = 0;
@@ -54,7 +56,10 @@ namespace Stalkers_mod_glue
                     int j = line.LastIndexOf(']');
                     // j <= 1 rejects a missing bracket and an empty name such as "[]".
                     if (j <= 1)
+                    {
+                        sr.Close();
                         throw new LtxSyntaxException("Ошибка объявления секции", file_name, numline);
+                    }
                     block.name = line.Substring(1, j - 1).Trim();
 
                     // Each section gets a fresh value list, so following value lines attach to it.
@@ -70,7 +75,10 @@ namespace Stalkers_mod_glue
                     block.type = LtxBlockType.include;
                     block.name = line.Substring(TAG_INCLUDE.Length, line.Length - TAG_INCLUDE.Length).Trim();
                     if (block.name.Length == 0)
+                    {
+                        sr.Close();
                         throw new LtxSyntaxException("Ошибка объявления include", file_name, numline);
+                    }
 
                     // After an include, value lines are skipped until the next section header.
                     if (sections != null)
@@ -83,7 +91,8 @@ namespace Stalkers_mod_glue
                 else if (sections != null)
                 {// parse secion
                     block.type = LtxBlockType.value;
-                    int j = line.LastIndexOf('=');
+                    // The key ends at the first '=', since a value may hold more of them.
+                    int j = line.IndexOf('=');
                     if (j != -1)
                         block.name = line.Substring(0, j).TrimEnd();
                     else
@@ -201,20 +210,25 @@ namespace Stalkers_mod_glue
                         if (s[i].type == LtxBlockType.section)
                         {
                             // Blocks of m before the match are spliced into the result just ahead
-                            // of the merged section, and then dropped from m so the match sits at
-                            // m[0].
+                            // of the merged section, and then dropped from m; one that s holds
+                            // further on stays in m to be merged there.
                             if (j > 0)
                             {
+                                int at = i + spliced;
                                 for (int c = j - 1; c >= 0; c--)
-                                    a.Insert(i + spliced, m[c]);
-                                spliced += j;
-                                m.RemoveRange(0, j);
+                                {
+                                    if (s.FindIndex(i + 1, x => x == m[c]) != -1) continue;
+                                    a.Insert(at, m[c]);
+                                    m.RemoveAt(c);
+                                    spliced++;
+                                    j--;
+                                }
                             }
 
                             // m loses its consumed entries, so it ends up holding only blocks
                             // absent from s.
-                            a[i + spliced] = s[i] + m[0];
-                            m.RemoveAt(0);
+                            a[i + spliced] = s[i] + m[j];
+                            m.RemoveAt(j);
                         }
                         else
                         {

@@ -49,10 +49,17 @@ namespace Stalkers_mod_glue {
 			_functionBodyEntrys = 0;
 			_cur_class_name = null;
 			_cur_function_name = null;
+			_countBeginEquals = 0;
+			_countEndEquals = 0;
 
 			lua = new Lua();
 			scaner = new StreamScaner(path, READ_SEPARATORS);
-			scaner.Scan(grammar);
+			try {
+				scaner.Scan(grammar);
+			} catch {
+				scaner.Close();
+				throw;
+			}
 			// Picks up trailing top-level code after the last function or class; a script with
 			// neither is one top-level block.
 			LuaBlock lb = lua.Main.Count > 0 ? lua.Main[lua.Main.Count - 1] : new LuaBlock();
@@ -387,6 +394,10 @@ namespace Stalkers_mod_glue {
 				lb.index = _stackIndex;
 				// The minus one leaves the closing "end" token out of the block.
 				lb.length = scaner.stack.Count - _stackIndex - 1;
+				// A plain table that no class line declares holds its functions as a class does.
+				if (!lua.Classes.ContainsKey(_cur_class_name)) {
+					lua.Classes.Add(_cur_class_name, new Dictionary<string, LuaBlock>());
+				}
 				// Add throws if the class already holds a method of the same name.
 				lua.Classes[_cur_class_name].Add(_cur_function_name, lb);
 				_stackIndex = scaner.stack.Count;
@@ -441,10 +452,12 @@ namespace Stalkers_mod_glue {
 
 		/// <summary>
 		/// Anonymous functions are only walked past so their "end" is not miscounted; they get no
-		/// block.
+		/// block, and the top-level run that their "function" closed goes on through them.
 		/// </summary>
 		bool fnPassFunctionBodyBlockOut() {
 			if (_functionBodyEntrys == 0) {
+				_stackIndex = lua.Main[lua.Main.Count - 1].index;
+				lua.Main.RemoveAt(lua.Main.Count - 1);
 				return true;
 			}
 			_functionBodyEntrys--;

@@ -20,9 +20,11 @@ namespace Stalkers_mod_glue {
 		}
 
 		public List<string> Parse(string text) {
-			// Only the join start is reset; the "=" counters carry over from the last call, so a
-			// text that ended inside a long bracket can skew the next parse.
+			// The "=" counters are reset too, so a text that ended inside a long bracket cannot skew
+			// the next parse.
 			_beginStackJoin = 0;
+			_countBeginEquals = 0;
+			_countEndEquals = 0;
 
 			scaner = new StringScaner(text, LuaParser.READ_SEPARATORS);
 			scaner.Scan(grammar);

@@ -109,13 +109,15 @@ namespace Stalkers_mod_glue {
 				gameRegKey = Registry.LocalMachine.OpenSubKey(REGISTRY_GAME_PATH); // для 1.4
 			}
 			if (gameRegKey != null) {
-				object gameFolder = gameRegKey.GetValue("InstallPath");
+				// A key with no InstallPath gives an empty folder, which is then reported as unavailable.
+				object gameFolder = gameRegKey.GetValue("InstallPath", "");
 				// A multi-string value holds the folder in its first string.
 				if (gameFolder.GetType().IsArray) {
 					settings.path = ((string[])gameFolder)[0];
 				} else {
 					settings.path = gameFolder.ToString();
 				}
+				gameRegKey.Close();
 			}
 		}
 

@@ -55,7 +55,15 @@ namespace Stalkers_mod_glue
             _beginStackJoin = 0;
             smg = new Smg();
             scaner = new StreamScaner(path, separators);
-            scaner.Scan(grammar);
+            try
+            {
+                scaner.Scan(grammar);
+            }
+            catch
+            {
+                scaner.Close();
+                throw;
+            }
             scaner.Close();
             return smg;
         }
@@ -115,14 +123,16 @@ namespace Stalkers_mod_glue
                                     new Node().If("replace").Call(fnSectionScriptDefaultReplace).Up(3)
                                 )
                         ) +
-                        new Node().If("main").Down(
+                        // The node with no tag stands where a function rule has its name, so
+                        // both kinds of rule climb back by the same counts.
+                        new Node().If("main").Down(new Node().Down(
                             new Node().If("=").Call(fnSectionScriptMain).Down(
                                 new Node().If("after").Call(fnSectionScriptFunctionStateAfter).Down(generateGrammarFunctionBody()) +
                                 new Node().If("before").Call(fnSectionScriptFunctionStateBefore).Down(generateGrammarFunctionBody()) +
                                 new Node().If("keep").Call(fnSectionScriptFunctionStateKeep).Down(generateGrammarFunctionBody()) +
                                 new Node().If("replace").Call(fnSectionScriptFunctionStateReplace).Down(generateGrammarFunctionBody())
                             )
-                        ) + 
+                        )) + 
                         new Node().If("function").Down(
                             new Node().Call(fnSectionScriptFunctionName).Down(
                                 new Node().If("=").Down(
@@ -132,7 +142,8 @@ namespace Stalkers_mod_glue
                                     new Node().If("replace").Call(fnSectionScriptFunctionStateReplace).Down(generateGrammarFunctionBody())
                                 )
                             )
-                        )
+                        ) +
+                        new Node().If("[").Up(4).Repeat()
                     )
                 );
 
@@ -177,7 +188,7 @@ namespace Stalkers_mod_glue
         /// <summary>
         /// Function body grammar, after the state word: ", "line"" and optionally ", "body"". A '['
         /// or another rule keyword climbs back to the matching level and Repeat re-scans that same
-        /// word there. The Up counts (5, 7, 8, 11) must match the nesting depth built in
+        /// word there. The Up counts (5, 8, 8, 11) must match the nesting depth built in
         /// GenerateGrammar.
         /// </summary>
         private Nodes generateGrammarFunctionBody()
@@ -190,7 +201,7 @@ namespace Stalkers_mod_glue
                             new Node().If(",").Call(fnBeginStackJoin).Down(
                             generateGrammarPassText(
                                 fnSectionScriptFunctionBody,
-                                7
+                                8
                                 )) +
                             new Node().If("[").Up(11).Repeat() +
                             new Node().If("default").Up(8).Repeat() +

@@ -192,15 +192,18 @@ namespace Stalkers_mod_glue
 
             // Maps a character offset in the joined text back to a token index inside the block.
             int p = dst_block_list.positions[f];
+            // The game's line may be spaced or commented otherwise than the rule's, so its own tokens
+            // are counted, up to the one that ends the match.
+            int n = dst_block_list.positions[f + meaning_line.Length - 1] + 1 - p;
             
             switch (sfs)
             {
                 case ScriptFunctionState.replace:
                     {
-                        File.RemoveRange(dst_block.index + p, line.Count);
+                        File.RemoveRange(dst_block.index + p, n);
                         File.InsertRange(dst_block.index + p, src_list);
                     }
-                    return src_list.Count - line.Count;
+                    return src_list.Count - n;
                 case ScriptFunctionState.before:
                     {
                         // Skips the insert when the same code already sits right before the line,
@@ -221,7 +224,7 @@ namespace Stalkers_mod_glue
                             string nxt = dst_block_list.text.Substring(f + meaning_line.Length, src_list_case.text.Length);
                             if (nxt == src_list_case.text) return 0;
                         }
-                        File.InsertRange(dst_block.index + p + line.Count, src_list);
+                        File.InsertRange(dst_block.index + p + n, src_list);
                     }
                     return src_list.Count;
                 case ScriptFunctionState.none:

@@ -84,10 +84,11 @@ namespace Stalkers_mod_glue
                     }
             }
 
-            // A leaf with no Up count accepts the word but leaves the position unchanged.
+            // A leaf with no Up count accepts the word, so later siblings do not see it, but
+            // leaves the position unchanged.
             if (node.CountUp == 0)
             {
-                if (node.Nodes == null) return true;
+                if (node.Nodes == null) return false;
                 cur_node = node;
             }
             else cur_node = node.GetParentUp();

@@ -77,6 +77,15 @@ namespace Stalkers_mod_glue.Tests
         }
 
         [Fact]
+        public void Config_merge_matches_sections_in_another_order_and_keys_up_to_their_first_equals()
+        {
+            Window.Write(game, "gamedata/config/x.ltx", "[a]\ncond = {=f} x, {=g} y\n[b]\nk=1\n");
+            Window.Write(addon, "gamedata/config/x.ltx", "[b]\nk=2\n[a]\ncond = {=h} z\n");
+            Window.Install(game, Smg("[default]\nconfigs = join\n"));
+            Assert.Equal("[a]\ncond = {=h} z\n\n[b]\nk=2\n", Game("config/x.ltx"));
+        }
+
+        [Fact]
         public void Config_merge_keeps_the_later_of_two_keys_in_every_section()
         {
             Window.Write(game, "gamedata/config/x.ltx", "[a]\nk=1\nk=2\n[b]\nv=1\nv=2\n");

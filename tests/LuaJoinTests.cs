@@ -54,6 +54,9 @@ namespace Stalkers_mod_glue.Tests
                 "class \"a\"\nfunction a:__init()\n\tself.v = 2\nend\nfunction a:more()\nend\nclass \"b\" (a)\nfunction b:go()\nend\n",
                 "");
             Assert.Equal("class \"a\"\nfunction a:__init()\n\tself.v = 2\nend\n\nfunction a:more()\nend\nclass \"b\" (a)\nfunction b:go()\nend", merged);
+            // A plain table's functions merge as a class's methods do.
+            Assert.Equal("local t = {}\nfunction t.go()\n\treturn 2\nend\n",
+                Merge("local t = {}\nfunction t.go()\n\treturn 1\nend\n", "local t = {}\nfunction t.go()\n\treturn 2\nend\n", ""));
         }
 
         [Fact]
@@ -64,6 +67,32 @@ namespace Stalkers_mod_glue.Tests
                 "function foo()\nend\n",
                 "[\"scripts/a.script\"]\nmain = before, \"x = 2\", \"x = 3 \"\n");
             Assert.Equal("local x = 1\nfunction foo()\nend\nx = 3 x = 2\n", merged);
+            // An anonymous function stays inside the top-level code around it.
+            Assert.Equal("register(function(a) print(a) end) x = 2\nfunction foo()\nend\n", Merge(
+                "register(function(a) print(a) end)\nfunction foo()\nend\n",
+                "function foo()\nend\n",
+                "[\"scripts/a.script\"]\nmain = after, \"register(function(a) print(a) end)\", \" x = 2\"\n"));
+        }
+
+        [Fact]
+        public void A_rule_finds_its_line_however_the_game_spaces_it()
+        {
+            string merged = Merge(
+                "function foo()\n\tprint( \"bar\" )\n\tprint( \"x\" ) -- x\nend\n",
+                "function foo()\nend\n",
+                "[\"scripts/a.script\"]\nfunction foo = replace, \"print(\\\"bar\\\")\", \"print(\\\"baz\\\")\"\nfunction foo = after, \"print(\\\"x\\\")\", \" y()\"\n");
+            Assert.Equal("function foo()\n\tprint(\"baz\")\n\tprint( \"x\" ) y() -- x\nend\n", merged);
+        }
+
+        [Fact]
+        public void Each_script_section_of_the_smg_keeps_its_own_rules()
+        {
+            Window.Write(game, "gamedata/scripts/b.script", "function foo()\n\treturn 1\nend\n");
+            Window.Write(addon, "gamedata/scripts/b.script", "function foo()\n\treturn 2\nend\n");
+            string merged = Merge("x = 1\nfunction foo()\n\tprint(1)\nend\n", "y = 1\nfunction foo()\nend\n",
+                "[\"scripts/a.script\"]\nmain = before, \"x = 1\"\nfunction foo = after, \"print(1)\", \" print(2)\"\n[\"scripts/b.script\"]\ndefault = keep\n");
+            Assert.Equal("y = 1\nx = 1\nfunction foo()\n\tprint(1) print(2)\nend\n", merged);
+            Assert.Equal("function foo()\n\treturn 1\nend\n", File.ReadAllText(Path.Combine(game, "gamedata/scripts/b.script")));
         }
 
         [Fact]
