@@ -137,7 +137,7 @@ namespace Stalkers_mod_glue {
 				// files are copied over.
 				{
 					string ext = Path.GetExtension(addonfile);
-					if (ext == ".script" && smg.Default.scripts == FileState.join) {
+					if (ext == Smg.EXT_SCRIPT && smg.Default.scripts == FileState.join) {
 						MainForm.PrintLn("Совмещение скриптов: " + cur_path);
 						
 						// Parses the add-on file and the game file separately and writes the merge
@@ -146,7 +146,7 @@ namespace Stalkers_mod_glue {
 						joined_script.Save(stalkerfile);
 						return;
 					}
-					if (ext == ".ltx" && smg.Default.configs == FileState.join) {
+					if (ext == Smg.EXT_CONFIG && smg.Default.configs == FileState.join) {
 						MainForm.PrintLn("Совмещение конфигов: " + cur_path);
 						
 						List<LtxBlock> newLtx = Ltx.Parse(addonfile);

@@ -318,7 +318,7 @@ namespace Stalkers_mod_glue
         private bool fnSectionScript()
         {
             string script_name = scaner.stack[scaner.stack.Count - 2];
-            if (Path.GetExtension(script_name) != ".script") throw new Exception("Ошибка синтаксиса");
+            if (Path.GetExtension(script_name) != Smg.EXT_SCRIPT) throw new Exception("Ошибка синтаксиса");
             cur_script = new SmgLuaScript();
             cur_script.Functions = new Dictionary<string, List<SmgScriptFunction>>();
             // Dictionary.Add throws when two sections name the same script.
