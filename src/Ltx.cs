@@ -155,9 +155,9 @@ namespace Stalkers_mod_glue
 
         public static void Save(string path, List<LtxBlock> blocks)
         {
-            var sr = new StreamWriter(path, false, Encoding.Default);
-            Ltx.Save(sr, blocks);
-            sr.Close();
+            var sw = new StreamWriter(path, false, Encoding.Default);
+            Ltx.Save(sw, blocks);
+            sw.Close();
         }
 
         public static void Save(StreamWriter writer, List<LtxBlock> blocks)
@@ -248,16 +248,16 @@ namespace Stalkers_mod_glue
 
     class LtxSyntaxException : Exception
     {
-        private readonly string _massage;
+        private readonly string _message;
 
         public LtxSyntaxException(string msg, string file_name, int numline)
         {
-            _massage = msg + " в файле " + file_name + ", строке " + numline + ".";
+            _message = msg + " в файле " + file_name + ", строке " + numline + ".";
         }
 
         public override string Message
         {
-            get { return _massage; }
+            get { return _message; }
         }
     }
 

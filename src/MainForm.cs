@@ -12,7 +12,7 @@ namespace Stalkers_mod_glue {
 		/// </summary>
 		const string REGISTRY_GAME_PATH = @"SOFTWARE\GSC_Game_World\STALKER_Oblivion_Lost_Alpha";
 		// Исполняемый файл
-		const string GAME_PROCCESSE_NAME = "XR_3DA.exe";
+		const string GAME_PROCESS_NAME = "XR_3DA.exe";
 
 		static Settings settings;
 		
@@ -72,12 +72,12 @@ namespace Stalkers_mod_glue {
 			if (stalker_path.Text[stalker_path.Text.Length - 1] != Path.DirectorySeparatorChar) {
 				stalker_path.Text += Path.DirectorySeparatorChar;
 			}
-			string stalker_proccess = stalker_path.Text + GAME_PROCCESSE_NAME;
-			if (!File.Exists(stalker_proccess)) {
+			string stalker_process = stalker_path.Text + GAME_PROCESS_NAME;
+			if (!File.Exists(stalker_process)) {
 				PrintError("Файл запуска не обнаружен.");
 				return;
 			}
-			System.Diagnostics.Process.Start(stalker_proccess);
+			System.Diagnostics.Process.Start(stalker_process);
 		}
 
 		void Button12Click(object sender, EventArgs e) {

@@ -27,7 +27,7 @@ namespace Stalkers_mod_glue
             };
 
         private readonly Node grammar;
-        private readonly LuaStringParser lua_scaner = new LuaStringParser();
+        private readonly LuaStringParser lua_parser = new LuaStringParser();
 
         private SmgLuaScript cur_script;
         private SmgScriptFunction cur_script_function;
@@ -403,13 +403,13 @@ namespace Stalkers_mod_glue
         {
             // The quoted text is split again by the Lua scanner, so the line is stored as Lua
             // tokens rather than as one string.
-            cur_script_function.line = lua_scaner.Parse(scaner.stack[scaner.stack.Count - 2]);
+            cur_script_function.line = lua_parser.Parse(scaner.stack[scaner.stack.Count - 2]);
             return true;
         }
 
         private bool fnSectionScriptFunctionBody()
         {
-            cur_script_function.body = lua_scaner.Parse(scaner.stack[scaner.stack.Count - 2]);
+            cur_script_function.body = lua_parser.Parse(scaner.stack[scaner.stack.Count - 2]);
             return true;
         }
 
@@ -426,17 +426,17 @@ namespace Stalkers_mod_glue
         /// <summary>
         /// The stack runs from _beginStackJoin up to the closing quote at Count-1. When the quotes
         /// are adjacent, nothing lies between them and nothing is joined. Example: begin=5, Count=9
-        /// gives _end_del=3; entries 5..7 are merged into stack[5] and entries 6..7 are removed,
+        /// gives count=3; entries 5..7 are merged into stack[5] and entries 6..7 are removed,
         /// leaving the closing quote at index 6.
         /// </summary>
         private bool fnEndStackJoin()
         {
             if (scaner.stack.Count - 1 == _beginStackJoin) return true;
-            int _end_del = (scaner.stack.Count - _beginStackJoin)-1;
+            int count = (scaner.stack.Count - _beginStackJoin)-1;
 
-            string new_var = String.Join("",scaner.stack.GetRange(_beginStackJoin, _end_del).ToArray());
+            string new_var = String.Join("",scaner.stack.GetRange(_beginStackJoin, count).ToArray());
             scaner.stack[_beginStackJoin] = new_var;
-            scaner.stack.RemoveRange(_beginStackJoin+1, _end_del-1);
+            scaner.stack.RemoveRange(_beginStackJoin+1, count-1);
             return true;
         }
 

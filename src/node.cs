@@ -28,8 +28,8 @@ namespace Stalkers_mod_glue
 
         private Node parent;
 
-        private int cup = 0;
-        public int CountUp { get { return cup; } }
+        private int countUp = 0;
+        public int CountUp { get { return countUp; } }
 
         /// <summary>
         /// Parents are set when Down runs, so a node object that appears in two trees has its
@@ -47,9 +47,9 @@ namespace Stalkers_mod_glue
         /// </summary>
         public Node GetParentUp()
         {
-            if(cup <= 0) throw new Exception();
+            if(countUp <= 0) throw new Exception();
             Node n = this;
-            for(int i = 0; i < cup; i++)
+            for(int i = 0; i < countUp; i++)
             {
                 if (n.parent == null) throw new Exception();
                 n = n.parent;
@@ -103,7 +103,7 @@ namespace Stalkers_mod_glue
 
         public Node Up(int count)
         {
-            cup = count;
+            countUp = count;
             return this;
         }
 
