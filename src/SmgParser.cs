@@ -434,8 +434,7 @@ namespace Stalkers_mod_glue
             if (scaner.stack.Count - 1 == _beginStackJoin) return true;
             int count = (scaner.stack.Count - _beginStackJoin)-1;
 
-            string new_var = String.Join("",scaner.stack.GetRange(_beginStackJoin, count).ToArray());
-            scaner.stack[_beginStackJoin] = new_var;
+            scaner.stack[_beginStackJoin] = String.Join("",scaner.stack.GetRange(_beginStackJoin, count).ToArray());
             scaner.stack.RemoveRange(_beginStackJoin+1, count-1);
             return true;
         }

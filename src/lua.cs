@@ -287,7 +287,7 @@ namespace Stalkers_mod_glue
             {
                 if (word.Length == 1)
                 {
-                    if (word == " " || word == "	" | word == "\r")
+                    if (word == " " || word == "\t" || word == "\r")
                         continue;
                     if (word == "\n")
                         continue;
@@ -317,7 +317,7 @@ namespace Stalkers_mod_glue
                 i++;
                 if (word.Length == 1)
                 {
-                    if (word == " " || word == "	" | word == "\r")
+                    if (word == " " || word == "\t" || word == "\r")
                         continue;
                     if (word == "\n")
                         continue;

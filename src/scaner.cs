@@ -48,11 +48,10 @@ namespace Stalkers_mod_glue
                 else
                     prev_nt = NodeType.Next;
 
-                bool is_continue = true;
                 // The first child that consumes the word wins. If no child matches, the word is
                 // kept on the stack and the next word is read at the same node.
                 foreach(Node n in cur_node.Nodes)
-                    if (!(is_continue = scanIsContinue(n))) break;
+                    if (!scanIsContinue(n)) break;
             }
         }
 
